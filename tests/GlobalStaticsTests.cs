@@ -70,6 +70,24 @@ namespace Tests
         }
 
         [Fact]
+        public void TranslateToUNCGivesTheShareOfAMappedDrive()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "LFFF-wmi-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "Win32_LogicalDisk.txt"), "C:\tDriveType=3\nZ:\tDriveType=4\tProviderName=\\\\server\\share\n");
+            Environment.SetEnvironmentVariable("WMI_DIR", folder);
+            try
+            {
+                Assert.Equal("\\\\server\\share", GlobalStatics.TranslateToUNC("Z:"));
+                Assert.Equal("", GlobalStatics.TranslateToUNC("C:"));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void FromIconToBitmapKeepsTheIconSize()
         {
             Icon icon = SystemIcons.Information;
