@@ -41,7 +41,6 @@ namespace Tests
 
             string watchdogPath = Path.Combine(install, "bin", "LFFF_DisksWatchdog");
             File.Copy("/bin/sleep", watchdogPath);
-            Process.Start("chmod", "+x '" + watchdogPath + "'").WaitForExit();
             watchdog = Process.Start(new ProcessStartInfo(watchdogPath, "300") { UseShellExecute = false });
         }
 

@@ -28,7 +28,7 @@ namespace Microsoft.Win32.TaskScheduler
             {
                 return Enumerable.Empty<Task>();
             }
-            return Directory.GetFiles(path).Select(f => new Task(Path.GetFileName(f))).ToList();
+            return Directory.GetFiles(path).Select(f => new Task(Path.GetFileName(f)));
         }
 
         public void DeleteTask(string name)
