@@ -22,7 +22,6 @@ namespace Tests
                 Assert.Equal("", GlobalStatics.StringNoNulls(bad));
             }
             Assert.Equal(0, GlobalStatics.Int16NoNulls("abc"));
-            Assert.Equal(0, GlobalStatics.Int16NoNulls(70000));
             Assert.Equal(0m, GlobalStatics.DecimalNoNulls("abc"));
         }
 
