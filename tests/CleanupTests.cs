@@ -24,22 +24,23 @@ namespace Tests
             install = Path.Combine(root, "Install");
             startMenu = Path.Combine(root, "work", "\\Programs\\Large Files and Folders Finder");
             mark = Path.Combine(root, "mark");
-            foreach (string dir in new[] { "bin", "uninst", "data/sub", "cleanup" })
+            foreach (string dir in new[] { "data/sub", "cleanup" })
             {
                 Directory.CreateDirectory(Path.Combine(install, dir));
             }
             Directory.CreateDirectory(startMenu);
+            Directory.CreateDirectory(Path.Combine(root, "Other"));
             Directory.CreateDirectory(Path.Combine(root, "tasks"));
-            foreach (string file in new[] { "Install/readme.txt", "Install/data/sub/a.txt", "Install/cleanup/keep.txt", "work/\\Programs\\Large Files and Folders Finder/LFFF.lnk", "tasks/LFFF_DisksWatchdog", "tasks/Other" })
+            foreach (string file in new[] { "Install/readme.txt", "Install/data/sub/a.txt", "Install/cleanup/keep.txt", "work/\\Programs\\Large Files and Folders Finder/LFFF.lnk", "tasks/LFFF_DisksWatchdog", "tasks/Other", "Other/app.txt" })
             {
                 File.WriteAllText(Path.Combine(root, file), "x");
             }
-            string script = Path.Combine(install, "uninst", "unins000.sh");
+            string script = Path.Combine(install, "unins000.sh");
             File.WriteAllText(script, "#!/bin/sh\necho \"$@\" > '" + mark + "'\n");
             Process.Start("chmod", "+x '" + script + "'").WaitForExit();
             SetUninstallString(script);
 
-            string watchdogPath = Path.Combine(install, "bin", "LFFF_DisksWatchdog");
+            string watchdogPath = Path.Combine(install, "LFFF_DisksWatchdog");
             File.Copy("/bin/sleep", watchdogPath);
             watchdog = Process.Start(new ProcessStartInfo(watchdogPath, "300") { UseShellExecute = false });
         }
@@ -62,6 +63,7 @@ namespace Tests
             Assert.Equal(new[] { "Other" }, Array.ConvertAll(Directory.GetFiles(Path.Combine(root, "tasks")), Path.GetFileName));
             Assert.Equal("/SILENT", File.ReadAllText(mark).Trim());
             Assert.Equal(new[] { Path.Combine(install, "cleanup") }, Directory.GetFileSystemEntries(install));
+            Assert.True(File.Exists(Path.Combine(root, "Other", "app.txt")));
             Assert.False(Directory.Exists(startMenu));
             Assert.EndsWith("Done.", output.Trim());
         }

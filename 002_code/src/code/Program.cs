@@ -153,7 +153,7 @@ namespace Cleanup
             {
                 if (!string.IsNullOrEmpty(installPath))
                 {
-                    string parentDir = Directory.GetParent(Path.GetDirectoryName(installPath.Replace("\"", ""))).FullName;
+                    string parentDir = Path.GetDirectoryName(installPath.Replace("\"", ""));
                     if (Directory.Exists(parentDir))
                     {
                         WalkDirectoryTreeAndDeleteFilesAndFolders(new DirectoryInfo(parentDir));
